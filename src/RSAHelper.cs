@@ -371,7 +371,11 @@ namespace PDLayer.Security
                     using (CryptoStream cs = new CryptoStream(msDes, desencrypt, CryptoStreamMode.Read))
                     {
                         byte[] plianTextByte = new byte[msDes.Length];
-                        int pliantByte = cs.Read(plianTextByte, 0, plianTextByte.Length);
+                        int pliantByte = 0, readByte;
+                        while ((readByte = cs.Read(plianTextByte, pliantByte, plianTextByte.Length - pliantByte)) > 0)
+                        {
+                            pliantByte += readByte;
+                        }
                         byte[] desTemp = new byte[pliantByte];//这样截取到原始字节才是我们需要的
                         Array.Copy(plianTextByte, desTemp, pliantByte);
                         desData = desTemp;
