@@ -24,7 +24,7 @@ namespace PDLayer.Security
         /// <returns></returns>
         public static Boolean EncryptData(byte[] data, out byte[] desData, string publicKey = null)
         {
-            RSACryptoServiceProvider r = new RSACryptoServiceProvider();
+            using RSACryptoServiceProvider r = new RSACryptoServiceProvider();
             if (string.IsNullOrEmpty(publicKey))
             {
                 r.FromXmlString(_publicKey);
@@ -137,7 +137,7 @@ namespace PDLayer.Security
         public static Boolean EncryptFile(string sSorFilePath, string sDesFilePath, string publicKey = null)
         {
 
-            RSACryptoServiceProvider r = new RSACryptoServiceProvider();
+            using RSACryptoServiceProvider r = new RSACryptoServiceProvider();
             if (string.IsNullOrEmpty(publicKey))
             {
                 r.FromXmlString(_publicKey);
@@ -159,13 +159,15 @@ namespace PDLayer.Security
                 return false;
             }
 
-            FileStream sourceStream = new FileStream(sSorFilePath, FileMode.Open, FileAccess.Read);
-            FileStream encryptStream = new FileStream(sDesFilePath, FileMode.Create, FileAccess.Write);
+            FileStream sourceStream = null;
+            FileStream encryptStream = null;
 
             int bufferSize = (r.KeySize / 8) - 11;//for PKCS#1 v1.5 padding
 
             try
             {
+                sourceStream = new FileStream(sSorFilePath, FileMode.Open, FileAccess.Read);
+                encryptStream = new FileStream(sDesFilePath, FileMode.Create, FileAccess.Write);
                 int inputLen = (int)sourceStream.Length;
                 int inputLen1 = inputLen;
                 byte[] dataBytes = new byte[bufferSize];
@@ -222,7 +224,7 @@ namespace PDLayer.Security
         public static Boolean EncryptFileUnion(string sSorFilePath, string sDesFilePath, string publicKey = null)
         {
 
-            RSACryptoServiceProvider r = new RSACryptoServiceProvider();
+            using RSACryptoServiceProvider r = new RSACryptoServiceProvider();
             if (string.IsNullOrEmpty(publicKey))
             {
                 r.FromXmlString(_publicKey);
@@ -266,7 +268,7 @@ namespace PDLayer.Security
         /// <returns></returns>
         public static Boolean DecryptData(byte[] data, out byte[] desData, string privateKey = null)
         {
-            RSACryptoServiceProvider r = new RSACryptoServiceProvider();
+            using RSACryptoServiceProvider r = new RSACryptoServiceProvider();
             if (string.IsNullOrEmpty(privateKey))
             {
                 r.FromXmlString(_privateKey);
@@ -336,7 +338,7 @@ namespace PDLayer.Security
                 desData = null;
                 //解密的二进制的 开始位置，解密key的长度，结束位置
                 int start, len, end;
-                if (data.Length <= 256)
+                if (data.Length <= sizeof(int))
                 {
                     return false;
                 }
@@ -348,6 +350,10 @@ namespace PDLayer.Security
                     len = 256;
                     end = 256;
                     start = 0;
+                }
+                if (data.Length <= end)
+                {
+                    return false;
                 }
                 byte[] keybytes = new byte[len];
                 byte[] aesKey = new byte[sizeof(int) * 8];
@@ -395,7 +401,7 @@ namespace PDLayer.Security
         public static Boolean DecryptFile(string sSorFilePath, string sDesFilePath, string privateKey = null)
         {
 
-            RSACryptoServiceProvider r = new RSACryptoServiceProvider();
+            using RSACryptoServiceProvider r = new RSACryptoServiceProvider();
             if (string.IsNullOrEmpty(privateKey))
             {
                 r.FromXmlString(_privateKey);
@@ -457,7 +463,7 @@ namespace PDLayer.Security
         /// <returns></returns>
         public static Boolean DecryptFileUnion(string sSorFilePath, string sDesFilePath, string privateKey = null)
         {
-            RSACryptoServiceProvider r = new RSACryptoServiceProvider();
+            using RSACryptoServiceProvider r = new RSACryptoServiceProvider();
             if (string.IsNullOrEmpty(privateKey))
             {
                 r.FromXmlString(_privateKey);

@@ -36,6 +36,11 @@ namespace PDLayer.Security.Tests
             Assert.True(DataFileKeyCode.EncryptData(plain, out byte[] cipher, PublicKey));
             Assert.True(DataFileKeyCode.DecryptData(cipher, out byte[] back, PrivateKey));
             Assert.Equal(plain, back);
+
+            RSA shortKeys = RSA.Create(1024);
+            Assert.True(DataFileKeyCode.EncryptData(plain[..100], out byte[] shortCipher, shortKeys.ToXmlString(false)));
+            Assert.True(DataFileKeyCode.DecryptData(shortCipher, out byte[] shortBack, shortKeys.ToXmlString(true)));
+            Assert.Equal(plain[..100], shortBack);
         }
 
         [Fact]
