@@ -29,7 +29,6 @@ namespace PDLayer.Security
         public static Boolean EncryptFiletoData(string sSorFilePath, out byte[] DesData, string keyXml = null)
         {
             FileStream fs = null;
-            FileStream outFile = null;
             DesData = null;
             try
             {
@@ -54,10 +53,6 @@ namespace PDLayer.Security
                 if (fs != null)
                 {
                     fs.Close();
-                }
-                if (outFile != null)
-                {
-                    outFile.Close();
                 }
             }
 
