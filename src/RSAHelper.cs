@@ -40,25 +40,24 @@ namespace PDLayer.Security
             try
             {
                 int inputLen = (int)sourceStream.Length;
-                int inputLen1 = inputLen;
                 byte[] dataBytes = new byte[bufferSize];
-                while (inputLen1 > 0)
+                while (inputLen > 0)
                 {
                     byte[] temp;
-                    if (inputLen1 > bufferSize)
+                    if (inputLen > bufferSize)
                     {
                         sourceStream.Read(dataBytes, 0, bufferSize);
                         temp = r.Encrypt(dataBytes, false);
                         encryptStream.Write(temp, 0, temp.Length);
-                        inputLen1 -= bufferSize;
+                        inputLen -= bufferSize;
                     }
                     else
                     {
-                        dataBytes = new byte[inputLen1];
-                        sourceStream.Read(dataBytes, 0, inputLen1);
+                        dataBytes = new byte[inputLen];
+                        sourceStream.Read(dataBytes, 0, inputLen);
                         temp = r.Encrypt(dataBytes, false);
                         encryptStream.Write(temp, 0, temp.Length);
-                        inputLen1 = 0;
+                        inputLen = 0;
                     }
                 }
                 desData = encryptStream.ToArray();
@@ -169,25 +168,24 @@ namespace PDLayer.Security
                 sourceStream = new FileStream(sSorFilePath, FileMode.Open, FileAccess.Read);
                 encryptStream = new FileStream(sDesFilePath, FileMode.Create, FileAccess.Write);
                 int inputLen = (int)sourceStream.Length;
-                int inputLen1 = inputLen;
                 byte[] dataBytes = new byte[bufferSize];
-                while (inputLen1 > 0)
+                while (inputLen > 0)
                 {
                     byte[] temp;
-                    if (inputLen1 > bufferSize)
+                    if (inputLen > bufferSize)
                     {
                         sourceStream.Read(dataBytes, 0, bufferSize);
                         temp = r.Encrypt(dataBytes, false);
                         encryptStream.Write(temp, 0, temp.Length);
-                        inputLen1 -= bufferSize;
+                        inputLen -= bufferSize;
                     }
                     else
                     {
-                        dataBytes = new byte[inputLen1];
-                        sourceStream.Read(dataBytes, 0, inputLen1);
+                        dataBytes = new byte[inputLen];
+                        sourceStream.Read(dataBytes, 0, inputLen);
                         temp = r.Encrypt(dataBytes, false);
                         encryptStream.Write(temp, 0, temp.Length);
-                        inputLen1 = 0;
+                        inputLen = 0;
 
                     }
                 }
@@ -285,25 +283,24 @@ namespace PDLayer.Security
             try
             {
                 int inputLen = (int)encryptStream.Length;
-                int inputLen1 = inputLen;
                 byte[] dataBytes = new byte[bufferSize];
                 byte[] temp;
-                while (inputLen1 > 0)
+                while (inputLen > 0)
                 {
-                     if ((inputLen1 > bufferSize))
+                    if (inputLen > bufferSize)
                     {
                         encryptStream.Read(dataBytes, 0, bufferSize);
                         temp = r.Decrypt(dataBytes, false);
                         sourceStream.Write(temp, 0, temp.Length);
-                        inputLen1 -= bufferSize;
+                        inputLen -= bufferSize;
                     }
                     else
                     {
-                        dataBytes = new byte[inputLen1];
-                        encryptStream.Read(dataBytes, 0, inputLen1);
+                        dataBytes = new byte[inputLen];
+                        encryptStream.Read(dataBytes, 0, inputLen);
                         temp = r.Decrypt(dataBytes, false);
                         sourceStream.Write(temp, 0, temp.Length);
-                        inputLen1 = 0;
+                        inputLen = 0;
                     }
                 }
                 desData = sourceStream.ToArray();
