@@ -353,13 +353,13 @@ namespace PDLayer.Security
                     return false;
                 }
                 byte[] keybytes = new byte[len];
-                byte[] aesKey = new byte[sizeof(int) * 8];
-                byte[] aesIv = new byte[sizeof(int) * 4];
+                byte[] aesKey = new byte[aes.Key.Length];
+                byte[] aesIv = new byte[aes.IV.Length];
                 Array.Copy(data, start, keybytes, 0, len);
                 byte[] decryptKey;
                 DecryptData(keybytes, out decryptKey, privateKey);
 
-                if (decryptKey == null || decryptKey.Length != (sizeof(int) * 12))
+                if (decryptKey == null || decryptKey.Length != aes.Key.Length + aes.IV.Length)
                 {
                     return DecryptData(data, out desData, privateKey);
                 }
