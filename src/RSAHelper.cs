@@ -93,7 +93,7 @@ namespace PDLayer.Security
                 Array.Copy(aesiv, 0, tempsource, aeskey.Length, aesiv.Length);
                 byte[] enkey;
                 Boolean issecurity = EncryptData(tempsource, out enkey, publicKey);
-                ICryptoTransform desencrypt = aes.CreateEncryptor(aes.Key, aes.IV);
+                ICryptoTransform encryptor = aes.CreateEncryptor(aes.Key, aes.IV);
 
                 if (issecurity)
                 {
@@ -103,7 +103,7 @@ namespace PDLayer.Security
                     desms.Write(keylength, 0, keylength.Length);
                     desms.Write(enkey, 0, enkey.Length);
 
-                    CryptoStream cs = new CryptoStream(desms, desencrypt, CryptoStreamMode.Write);
+                    CryptoStream cs = new CryptoStream(desms, encryptor, CryptoStreamMode.Write);
                     try
                     {
                         cs.Write(data, 0, data.Length);
@@ -368,19 +368,19 @@ namespace PDLayer.Security
                 Array.Copy(decryptKey, aesKey.Length, aesIv, 0, aesIv.Length);
                 aes.Key = aesKey;
                 aes.IV = aesIv;
-                ICryptoTransform desencrypt = aes.CreateDecryptor(aes.Key, aes.IV);
+                ICryptoTransform decryptor = aes.CreateDecryptor(aes.Key, aes.IV);
                 using (MemoryStream msDes = new MemoryStream(data, end, data.Length - end))
                 {
-                    using (CryptoStream cs = new CryptoStream(msDes, desencrypt, CryptoStreamMode.Read))
+                    using (CryptoStream cs = new CryptoStream(msDes, decryptor, CryptoStreamMode.Read))
                     {
-                        byte[] plianTextByte = new byte[msDes.Length];
-                        int pliantByte = 0, readByte;
-                        while ((readByte = cs.Read(plianTextByte, pliantByte, plianTextByte.Length - pliantByte)) > 0)
+                        byte[] plainTextBytes = new byte[msDes.Length];
+                        int plainLength = 0, readLength;
+                        while ((readLength = cs.Read(plainTextBytes, plainLength, plainTextBytes.Length - plainLength)) > 0)
                         {
-                            pliantByte += readByte;
+                            plainLength += readLength;
                         }
-                        byte[] desTemp = new byte[pliantByte];//这样截取到原始字节才是我们需要的
-                        Array.Copy(plianTextByte, desTemp, pliantByte);
+                        byte[] desTemp = new byte[plainLength];//这样截取到原始字节才是我们需要的
+                        Array.Copy(plainTextBytes, desTemp, plainLength);
                         desData = desTemp;
                         return true;
                     }
@@ -415,19 +415,19 @@ namespace PDLayer.Security
             {
                 Int32 inputLen = sorbytes.Length;
                 Int32 SorStart = 0;
-                Int32 bufferSize1 = 0;
-                byte[] Temp = new byte[bufferSize];
+                Int32 desLength = 0;
+                byte[] Temp;
                 byte[] temp2;
                 while (SorStart < inputLen)
                 {
                     if (inputLen - SorStart > bufferSize)
                     {
-                        Temp = ArrayUtils.Slice<byte>(sorbytes, SorStart, SorStart + bufferSize);
+                        Temp = ArrayUtils.Slice(sorbytes, SorStart, SorStart + bufferSize);
                         SorStart += bufferSize;
                     }
                     else
                     {
-                        Temp = ArrayUtils.Slice<byte>(sorbytes, SorStart, inputLen);
+                        Temp = ArrayUtils.Slice(sorbytes, SorStart, inputLen);
                         SorStart = inputLen;
                     }
                     try
@@ -438,10 +438,10 @@ namespace PDLayer.Security
                     {
                         return false;
                     }
-                    ArrayUtils.Copy<byte>(temp2, temp2.Length, desbytes, bufferSize1);
-                    bufferSize1 += temp2.Length;
+                    ArrayUtils.Copy(temp2, temp2.Length, desbytes, desLength);
+                    desLength += temp2.Length;
                 }
-                System.IO.File.WriteAllBytes(sDesFilePath, ArrayUtils.Slice<byte>(desbytes, 0, bufferSize1));
+                System.IO.File.WriteAllBytes(sDesFilePath, ArrayUtils.Slice(desbytes, 0, desLength));
                 return true;
             }
             catch (Exception)
